@@ -133,10 +133,9 @@ public class BackendHelper
     {
         var csprojPath = Path.Join(this.SourceDirectory, $"{this.ProjectName}.Web", $"{this.ProjectName}.Web.csproj");
         var lines = File.ReadAllLines(csprojPath).ToList();
-        // Each insert goes at index 3, pushing earlier ones down, so the three lines end up in
-        // reverse of the call order: opening tag, property, closing tag.
-        lines.Insert(3, "  <PropertyGroup Condition=\" $([MSBuild]::IsOSPlatform('macos'))\">");
-        lines.Insert(3, "    <RuntimeIdentifier>osx-x64</RuntimeIdentifier>");
+        // A group of its own right after <Project>, beside the template's group.
+        lines.Insert(1, "  <PropertyGroup Condition=\" $([MSBuild]::IsOSPlatform('macos'))\">");
+        lines.Insert(2, "    <RuntimeIdentifier>osx-x64</RuntimeIdentifier>");
         lines.Insert(3, "  </PropertyGroup>");
         File.WriteAllLines(csprojPath, lines);
     }

@@ -56,7 +56,7 @@ public class DotEnvHelper
                 $"DB_NAME={dbUser}_db",
                 $"DB_USER={dbUser}",
                 $"DB_HOST=db",
-                $"DB_POST=5432",
+                $"DB_PORT=5432",
                 $"DB_PASSWORD={dbPassword}",
                  "JWT_SETTINGS_URL=https://users.platform.example/api/v1/settings",
                 $"SECRET={secret}",

@@ -40,7 +40,7 @@ public class ReactHelper
     private void InstallTailwind()
     {
         AnsiConsole.MarkupLine("[yellow]installing tailwindcss[/]");
-        RunCommand!("yarn", this.ReactDirectory, "add -d tailwindcss");
+        RunCommand!("yarn", this.ReactDirectory, "add -D tailwindcss@3");
         File.WriteAllText(
             Path.Join(ReactDirectory, "tailwind.config.js"),
             @"module.exports = {" +
@@ -50,7 +50,7 @@ public class ReactHelper
         );
         // Overwrites the starter index.css with the Tailwind layers and font import.
         File.WriteAllText(Path.Join(ReactDirectory, "src", "index.css"), "@tailwind base;@tailwind components;@tailwind utilities;@import url(\"https://fonts.googleapis.com/css2?family=Tajawal:wght@300;400;700&display=swap\");" +
-        "* {font-family: \"Tajawal\", sans-serif;, sans-serif;transition: all 150ms ease;box-sizing: border-box;}");
+        "* {font-family: \"Tajawal\", sans-serif;transition: all 150ms ease;box-sizing: border-box;}");
     }
 
     private void InstallAxios()
