@@ -35,9 +35,7 @@ public class GitHelper
         sb.AppendLine("");
         sb.AppendLine("To run this project, navigate to `src` then run `docker-compose -f docker-compose.dev.yml up --build` to run dev mode or `docker-compose up --build` to run production mode.");
         sb.AppendLine("");
-        // {SolutionName} is plain text here, not interpolated, so it appears literally in the
-        // README.
-        sb.AppendLine("To add a database migration, navigate to the infrastructure project and run `dotnet ef migrations add [name] --startup-project ../{SolutionName}.Web`.");
+        sb.AppendLine($"To add a database migration, navigate to the infrastructure project and run `dotnet ef migrations add [name] --startup-project ../{ProjectName}.Web`.");
         File.WriteAllText(Path.Join(ProjectDirectory, "README.md"), sb.ToString());
     }
 

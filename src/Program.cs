@@ -207,8 +207,8 @@ internal sealed class CreateProjectCommand : Command<CreateProjectCommand.Settin
     }
 
     /// <summary>
-    /// Output is redirected but never read, and failures are not checked, so a failed external
-    /// command does not stop the run; a command filling the output buffer could block.
+    /// Output is redirected and discarded, and failures are not checked, so a failed external
+    /// command does not stop the run.
     /// </summary>
     private static void RunCommand(string command, string workingDir, string args)
     {
@@ -221,6 +221,10 @@ internal sealed class CreateProjectCommand : Command<CreateProjectCommand.Settin
         startInfo.RedirectStandardError = true;
         startInfo.RedirectStandardInput = true;
         startInfo.RedirectStandardOutput = true;
-        Process.Start(startInfo)?.WaitForExit();
+        using var process = Process.Start(startInfo)!;
+        // Both pipes are drained so a command that writes a lot cannot block on a full one.
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        process.WaitForExit();
     }
 }

@@ -29,8 +29,9 @@ public class ReactHelper
         // DockerHelper.FrontendDirectory.
         RunCommand!("yarn", SourceDirectory, "create react-app frontend --template typescript");
         // The nested repository from create-react-app is removed so the project root repository
-        // tracks the frontend.
-        Directory.Delete(Path.Join(SourceDirectory, "frontend", ".git"), true);
+        // tracks the frontend; there is none when the output already sits inside a repository.
+        if (Directory.Exists(Path.Join(SourceDirectory, "frontend", ".git")))
+            Directory.Delete(Path.Join(SourceDirectory, "frontend", ".git"), true);
         // App.css and logo.svg are only imported by the starter App.tsx, which SetupApp replaces.
         File.Delete(Path.Join(SourceDirectory, "frontend", "src", "App.css"));
         File.Delete(Path.Join(SourceDirectory, "frontend", "src", "App.test.tsx"));
@@ -49,7 +50,7 @@ public class ReactHelper
             "plugins: [],};"
         );
         // Overwrites the starter index.css with the Tailwind layers and font import.
-        File.WriteAllText(Path.Join(ReactDirectory, "src", "index.css"), "@tailwind base;@tailwind components;@tailwind utilities;@import url(\"https://fonts.googleapis.com/css2?family=Tajawal:wght@300;400;700&display=swap\");" +
+        File.WriteAllText(Path.Join(ReactDirectory, "src", "index.css"), "@import url(\"https://fonts.googleapis.com/css2?family=Tajawal:wght@300;400;700&display=swap\");@tailwind base;@tailwind components;@tailwind utilities;" +
         "* {font-family: \"Tajawal\", sans-serif;transition: all 150ms ease;box-sizing: border-box;}");
     }
 

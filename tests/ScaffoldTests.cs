@@ -104,6 +104,17 @@ public class ScaffoldTests
         Assert.Contains("./frontend", File.ReadAllText(Path.Join(src, "docker-compose.dev.yml")));
     }
 
+    [Fact]
+    public void ReactRunInsideGitRepositoryGoesOn()
+    {
+        var output = Directory.CreateTempSubdirectory().FullName;
+        Run(output, "git", "init");
+
+        Assert.Equal(0, Program.Main(["-n", "Shop", "-r", "-o", output]));
+
+        Assert.Contains("Hello World", File.ReadAllText(Path.Join(output, "Melrinix.X.Shop", "src", "frontend", "src", "App.tsx")));
+    }
+
     private static string Run(string workingDir, string command, string args)
     {
         using var process = Process.Start(new ProcessStartInfo(command, args)
