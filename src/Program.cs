@@ -196,7 +196,7 @@ internal sealed class CreateProjectCommand : Command<CreateProjectCommand.Settin
 
     private void SetDirectories(Settings settings)
     {
-        var currentProjectDir = string.IsNullOrWhiteSpace(settings.OutputDirectory) ? Environment.CurrentDirectory : settings.OutputDirectory.Trim();
+        var currentProjectDir = string.IsNullOrWhiteSpace(settings.OutputDirectory) ? Environment.CurrentDirectory : Path.GetFullPath(settings.OutputDirectory.Trim());
         // The project folder is named after the full, possibly prefixed, project name.
         ProjectDirectory = Path.Join(currentProjectDir, this.ProjectName);
     }

@@ -58,7 +58,9 @@ public class ScaffoldTests
     {
         var output = Directory.CreateTempSubdirectory().FullName;
 
-        Assert.Equal(0, Program.Main(["-n", "Shop", "-x", "false", "-s", "false", "-t", "false", "-o", output]));
+        // A relative output folder, as a user may type it.
+        Environment.CurrentDirectory = Path.GetDirectoryName(output)!;
+        Assert.Equal(0, Program.Main(["-n", "Shop", "-x", "false", "-s", "false", "-t", "false", "-o", Path.GetFileName(output)]));
 
         var src = Path.Join(output, "Shop", "src");
         var program = File.ReadAllText(Path.Join(src, "Shop.Web", "Program.cs"));
@@ -68,6 +70,8 @@ public class ScaffoldTests
         Assert.False(Directory.Exists(Path.Join(src, "Shop.Core", "Todos")));
         Assert.False(Directory.Exists(Path.Join(src, "Shop.Infrastructure", "Migrations")));
         Assert.False(Directory.Exists(Path.Join(src, "Shop.Web", "Todos")));
+        Assert.Contains("Shop.Web.csproj", Run(src, "dotnet", "sln list"));
+        Assert.Contains("Shop.Infrastructure.csproj", File.ReadAllText(Path.Join(src, "Shop.Web", "Shop.Web.csproj")));
     }
 
     [Fact]
