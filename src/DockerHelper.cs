@@ -60,14 +60,14 @@ public class DockerHelper
         this.AddFrontendDockerfile();
         this.AddFrontendDockerfileDev();
         this.AddReactEntryPoint();
-        this.AddFrontendDockerIngore();
+        this.AddFrontendDockerIgnore();
     }
 
     private void AddBackendDockerfiles()
     {
         this.AddDockerfile();
         this.AddDockerfileDev();
-        this.AddDotnetDockerIngore();
+        this.AddDotnetDockerIgnore();
     }
 
     private void AddDockerCompose()
@@ -111,7 +111,7 @@ public class DockerHelper
         File.WriteAllText(Path.Join(this.SourceDirectory, destFile), dockerCompose);
     }
 
-    private void AddFrontendDockerIngore()
+    private void AddFrontendDockerIgnore()
     {
         var dockerignore = File.ReadAllText(Path.Join(DockerHelper.TemplatesDirectory, "DockerTemplates", "dockerignore.react.tmpl"));
         File.WriteAllText(Path.Join(this.FrontendDirectory, ".dockerignore"), dockerignore);
@@ -124,7 +124,7 @@ public class DockerHelper
         File.WriteAllText(Path.Join(this.FrontendDirectory, "entrypoint.sh"), "#!/bin/sh\n\ncp -a /app/build/. /var/www/react/");
     }
 
-    private void AddDotnetDockerIngore()
+    private void AddDotnetDockerIgnore()
     {
         var dockerignore = File.ReadAllText(Path.Join(DockerHelper.TemplatesDirectory, "DockerTemplates", "dockerignore.dotnet.tmpl"));
         File.WriteAllText(Path.Join(this.BackendDirectory, ".dockerignore"), dockerignore);

@@ -191,17 +191,17 @@ internal sealed class CreateProjectCommand : Command<CreateProjectCommand.Settin
     {
         SetDirectories(settings);
         AnsiConsole.MarkupLine($"Setting up project in: {ProjectDirectory}");
-        EnsureDirectoriesExistance();
+        EnsureDirectoriesExistence();
     }
 
     private void SetDirectories(Settings settings)
     {
-        var currentProjectDir = string.IsNullOrWhiteSpace(settings.OutputDirectory) ? Environment.CurrentDirectory : Path.GetFullPath(settings.OutputDirectory.Trim());
+        var outputDirectory = string.IsNullOrWhiteSpace(settings.OutputDirectory) ? Environment.CurrentDirectory : Path.GetFullPath(settings.OutputDirectory.Trim());
         // The project folder is named after the full, possibly prefixed, project name.
-        ProjectDirectory = Path.Join(currentProjectDir, this.ProjectName);
+        ProjectDirectory = Path.Join(outputDirectory, this.ProjectName);
     }
 
-    private void EnsureDirectoriesExistance()
+    private void EnsureDirectoriesExistence()
     {
         Directory.CreateDirectory(SourceDirectory);
     }

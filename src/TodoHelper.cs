@@ -126,11 +126,11 @@ namespace Melrinix.X.R2D2
         void CopyFile(IEnumerable<string> paths, string fileName)
         {
             const string fileExtension = "cs";
-            const string fileToCopySuffox = "tmpl";
+            const string fileToCopySuffix = "tmpl";
 
             var template = new List<string> { AppDomain.CurrentDomain.BaseDirectory, "TodoTemplates" };
             template.AddRange(paths);
-            template.Add($"{fileName}.{fileToCopySuffox}");
+            template.Add($"{fileName}.{fileToCopySuffix}");
 
             // Templates are read from the tool's own output directory, not the working directory;
             // a missing template throws and stops the remaining steps.
