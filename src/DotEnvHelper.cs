@@ -35,8 +35,7 @@ public class DotEnvHelper
 
     private void WriteDotEnv(string dbPassword, string secret)
     {
-        var lines = GetLines(dbPassword, secret);
-        WriteDotEnv(lines);
+        WriteDotEnv(GetLines(dbPassword, secret));
     }
 
     private void WriteDotEnv(IEnumerable<string> lines)
@@ -50,7 +49,7 @@ public class DotEnvHelper
     )
     {
         var dbUser = GetDbUser();
-        var lines = new List<string>(){
+        return new List<string>(){
                 $"COMPOSE_PROJECT_NAME={ProjectName}",
                 $"EXPOSED_PORT=18699",
                 $"DB_NAME={dbUser}_db",
@@ -62,7 +61,6 @@ public class DotEnvHelper
                 $"SECRET={secret}",
                  "KAFKA_CONNECTION_STRING=kafka.platform.example:9092"
             };
-        return lines;
     }
 
     /// <summary>

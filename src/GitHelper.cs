@@ -18,8 +18,8 @@ public class GitHelper
         AnsiConsole.MarkupLine("[yellow]Initializing git repo[/]");
         // The null-forgiving call throws if RunCommand was not set, while the dotnet call below
         // silently does nothing in that case.
-        RunCommand!("git", ProjectDirectory, $"init");
-        RunDotnetCommand(ProjectDirectory, $"new gitignore");
+        RunCommand!("git", ProjectDirectory, "init");
+        RunDotnetCommand(ProjectDirectory, "new gitignore");
         WriteReadMe();
         // Appended after "dotnet new gitignore" creates the file; run earlier, the lines would be
         // lost when the template overwrites it.

@@ -96,7 +96,7 @@ internal sealed class CreateProjectCommand : Command<CreateProjectCommand.Settin
         AnsiConsole.WriteLine("");
         AnsiConsole.MarkupLine($"[green]Project \"{ProjectName}\" was created successfully :)[/]");
         AnsiConsole.WriteLine("");
-        AnsiConsole.MarkupLine($"[teal]Enjoy your journey![/]");
+        AnsiConsole.MarkupLine("[teal]Enjoy your journey![/]");
         AnsiConsole.WriteLine("");
         return 0;
     }
